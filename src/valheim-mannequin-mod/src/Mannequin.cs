@@ -98,6 +98,64 @@ namespace ValheimMannequins
         // swap can find them in the inventory and take them back.
         private static readonly int[,] CarryKeys = BuildCarryKeys();
 
+        static Mannequin()
+        {
+            Slots = new[]
+            {
+                Def("Helmet", T(ItemDrop.ItemData.ItemType.Helmet), ZDOVars.s_helmetItem),
+                Def("Chest", T(ItemDrop.ItemData.ItemType.Chest), ZDOVars.s_chestItem),
+                Def("Legs", T(ItemDrop.ItemData.ItemType.Legs), ZDOVars.s_legItem),
+                Def("Cape", T(ItemDrop.ItemData.ItemType.Shoulder), ZDOVars.s_shoulderItem, ZDOVars.s_shoulderItemVariant),
+                Def("Utility", T(ItemDrop.ItemData.ItemType.Utility), ZDOVars.s_utilityItem),
+                Def("Right hand", T(OneH, TwoH, Bow, Tool, Torch), ZDOVars.s_rightItem),
+                Def("Left hand", T(Shield, OneH, Bow, Torch), ZDOVars.s_leftItem, ZDOVars.s_leftItemVariant),
+                Def("Back right", T(OneH, TwoH, Tool, Torch), ZDOVars.s_rightBackItem),
+                Def("Back left", T(Shield, Bow), ZDOVars.s_leftBackItem, ZDOVars.s_leftBackItemVariant),
+            };
+
+            PoseKey = "PM_Pose".GetStableHashCode();
+            ActiveSetKey = "PM_ActiveSet".GetStableHashCode();
+            SkinIdxKey = "PM_SkinTone".GetStableHashCode();
+            HairIdxKey = "PM_HairTone".GetStableHashCode();
+            EyeKey = "PM_Eyes".GetStableHashCode();
+
+            ItemKeys = new int[MaxSets, Slots.Length];
+            BlobKeys = new int[MaxSets, Slots.Length];
+            for (int set = 0; set < MaxSets; set++)
+            {
+                for (int slot = 0; slot < Slots.Length; slot++)
+                {
+                    ItemKeys[set, slot] = ("PM_item" + set + "_" + slot).GetStableHashCode();
+                    BlobKeys[set, slot] = ((set * SlotStride + slot) + "_itemData").GetStableHashCode();
+                }
+            }
+
+            const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            RightItemField = typeof(Humanoid).GetField("m_rightItem", Fields);
+            LeftItemField = typeof(Humanoid).GetField("m_leftItem", Fields);
+            HiddenRightItemField = typeof(Humanoid).GetField("m_hiddenRightItem", Fields);
+            HiddenLeftItemField = typeof(Humanoid).GetField("m_hiddenLeftItem", Fields);
+
+            SkinTones = new[]
+            {
+                new Tone("Fair", new Color(1f, 1f, 1f)), new Tone("Rosy", new Color(1f, 0.85f, 0.8f)),
+                new Tone("Tanned", new Color(0.8f, 0.65f, 0.5f)), new Tone("Brown", new Color(0.55f, 0.4f, 0.3f)),
+                new Tone("Dark", new Color(0.35f, 0.25f, 0.2f)),
+            };
+            HairTones = new[]
+            {
+                new Tone("Blond", new Color(0.95f, 0.8f, 0.5f)), new Tone("Brown", new Color(0.45f, 0.3f, 0.15f)),
+                new Tone("Black", new Color(0.1f, 0.1f, 0.1f)), new Tone("Red", new Color(0.7f, 0.25f, 0.1f)),
+                new Tone("Grey", new Color(0.65f, 0.65f, 0.65f)),
+            };
+            EyeTones = new[]
+            {
+                new Tone("Default", new Color(0.25f, 0.4f, 0.8f)), new Tone("Brown", new Color(0.45f, 0.28f, 0.12f)),
+                new Tone("Green", new Color(0.25f, 0.6f, 0.3f)), new Tone("Grey", new Color(0.6f, 0.62f, 0.65f)),
+                new Tone("Amber", new Color(0.9f, 0.6f, 0.15f)), new Tone("Red", new Color(0.8f, 0.1f, 0.1f)),
+            };
+        }
+
         private static ItemDrop.ItemData.ItemType[] T(params ItemDrop.ItemData.ItemType[] types)
         {
             return types;
