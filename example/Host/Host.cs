@@ -88,7 +88,8 @@ public static class Host
         Engine.Frame(FrameTime);
     }
 
-    /// <summary>Clicks the n-th visible button (from one) whose text contains the label, in screen order.</summary>
+    /// <summary>Clicks the n-th visible button (from one) whose text contains the label, in screen order;
+    /// buttons whose text is the label itself come first.</summary>
     private static void Click(string arg)
     {
         var buttons = OnScreen<Button>().ToList();
@@ -96,7 +97,8 @@ public static class Host
         int n = 1;
         if (!buttons.Any(b => Label(b).Contains(arg)) && words.Length > 1 && int.TryParse(words.Last(), out n))
             arg = string.Join(" ", words.Take(words.Length - 1));
-        var button = buttons.Where(b => Label(b).Contains(arg)).Skip(n - 1).FirstOrDefault();
+        var button = buttons.Where(b => Label(b) == arg).Concat(buttons.Where(b => Label(b) != arg && Label(b).Contains(arg)))
+            .Skip(n - 1).FirstOrDefault();
         if (button == null) System.Console.WriteLine("no button: " + arg);
         else button.onClick.Invoke();
     }

@@ -16,7 +16,7 @@ public static class ValheimContent
         if (Player.m_localPlayer) Object.DestroyImmediate(Player.m_localPlayer.gameObject);
         var player = Object.Instantiate(ZNetScene.instance.GetPrefab("Player"), Vector3.zero, Quaternion.identity).GetComponent<Player>();
         Player.m_localPlayer = player;
-        foreach (var name in new[] { "SwordBronze", "AxeBronze", "ShieldWood", "Bow", "Torch", "HelmetBronze", "CapeDeerHide", "BeltStrength", "ArmorBronzeChest", "ArmorBronzeLegs", "Club" })
+        foreach (var name in new[] { "SwordBronze", "AxeBronze", "ShieldWood", "Bow", "Torch", "HelmetBronze", "CapeDeerHide", "Club", "BeltStrength", "ArmorBronzeChest", "ArmorBronzeLegs" })
         {
             var prefab = ObjectDB.instance.GetItemPrefab(name.GetStableHashCode());
             var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
