@@ -303,7 +303,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float unscaledTime, time, deltaTime;
+        public static float unscaledTime;
     }
 
     /// <summary>The frame loop, driven by the host.</summary>
@@ -316,9 +316,7 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start and Update, LateUpdate, deferred destroys, then the frame's input ends.</summary>
         public static void Frame(float dt)
         {
-            Time.deltaTime = dt;
             Time.unscaledTime += dt;
-            Time.time += dt;
             foreach (var b in Behaviours.ToArray().Where(Live))
             {
                 if (!b._started)

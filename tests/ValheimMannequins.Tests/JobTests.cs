@@ -37,6 +37,7 @@ public class JobTests
 
         var iconFile = Path.Combine(Paths.ConfigPath, "ValheimMannequins_icon.png");
         Assert.Equal(256, piece.Piece.m_icon.texture.width);
+        Assert.True(File.Exists(iconFile));
         File.WriteAllBytes(iconFile, new Texture2D(16, 16).EncodeToPNG());
         MannequinIcon.Apply(prefab);
         Assert.Equal(16, piece.Piece.m_icon.texture.width);
