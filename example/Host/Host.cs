@@ -108,8 +108,8 @@ public static class Host
     /// <summary>The active components of a type under the GUI, top to bottom, then left to right.</summary>
     private static IEnumerable<T> OnScreen<T>() where T : Component
     {
-        return GUIManager.CustomGUIFront.GetComponentsInChildren<T>().OrderByDescending(c => Where(c.transform).y)
-            .ThenBy(c => Where(c.transform).x);
+        return GUIManager.CustomGUIFront.GetComponentsInChildren<T>().Select(c => (c, at: Where(c.transform)))
+            .OrderByDescending(p => p.at.y).ThenBy(p => p.at.x).Select(p => p.c);
     }
 
     private static Vector2 Where(Transform t)

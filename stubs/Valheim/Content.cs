@@ -47,9 +47,9 @@ public static class ValheimContent
             typeof(FootStep), typeof(Talker), typeof(Skills), typeof(ZSyncAnimation), typeof(ZSyncTransform),
             typeof(Rigidbody), typeof(CapsuleCollider));
         var visual = Child(player, "Visual", typeof(Animator), typeof(CharacterAnimEvent));
-        Child(visual, "DevEffects");
+        Child(visual.gameObject, "DevEffects");
         Child(player, "Sparks", typeof(ParticleSystem));
-        var body = Child(visual, "body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+        var body = Child(visual.gameObject, "body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
         var vis = player.GetComponent<VisEquipment>();
         vis.m_bodyModel = body;
         vis.m_models = new[] { Model("body_m", new Color32(205, 160, 130, 255)), Model("body_f", new Color32(215, 170, 145, 255)) };
@@ -64,7 +64,7 @@ public static class ValheimContent
         var wear = stand.GetComponent<WearNTear>();
         wear.m_health = 400f;
         wear.m_new = Child(stand, "new").gameObject;
-        Child(stand, "new/pose", typeof(Animator)).GetComponent<Animator>().runtimeAnimatorController =
+        Child(wear.m_new, "pose", typeof(Animator)).GetComponent<Animator>().runtimeAnimatorController =
             new RuntimeAnimatorController { name = "ArmorStandPoses" };
 
         Item("SwordBronze", "Bronze sword", ItemType.OneHandedWeapon);
@@ -90,15 +90,12 @@ public static class ValheimContent
         return go;
     }
 
-    private static Transform Child(GameObject parent, string path, params Type[] components)
+    private static Transform Child(GameObject parent, string name, params Type[] components)
     {
-        var slash = path.LastIndexOf('/');
-        var go = new GameObject(path.Substring(slash + 1), components);
-        go.transform.SetParent(slash < 0 ? parent.transform : parent.transform.Find(path.Substring(0, slash)), false);
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
         return go.transform;
     }
-
-    private static Transform Child(Transform parent, string name, params Type[] components) => Child(parent.gameObject, name, components);
 
     private static void Item(string name, string title, ItemType type, bool attach = true)
     {
