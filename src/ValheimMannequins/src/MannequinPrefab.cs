@@ -18,9 +18,9 @@ internal static class MannequinPrefab
     public static GameObject Build()
     {
         // The armor stand's animator controller provides the poses.
-        var base2 = PrefabManager.Instance.GetPrefab("ArmorStand_Male");
-        Animator goBlueprint = base2 != null ? base2.GetComponentInChildren<Animator>(true) : null;
-        if (goBlueprint == null || goBlueprint.runtimeAnimatorController == null)
+        var armorStand = PrefabManager.Instance.GetPrefab("ArmorStand_Male");
+        Animator standAnimator = armorStand != null ? armorStand.GetComponentInChildren<Animator>(true) : null;
+        if (standAnimator == null || standAnimator.runtimeAnimatorController == null)
         {
             Jotunn.Logger.LogError("ValheimMannequins: ArmorStand_Male animator not found, cannot build the mannequin.");
             return null;
@@ -60,7 +60,7 @@ internal static class MannequinPrefab
             Object.DestroyImmediate(devEffects.gameObject);
 
         var animator = visual.GetComponent<Animator>();
-        animator.runtimeAnimatorController = goBlueprint.runtimeAnimatorController;
+        animator.runtimeAnimatorController = standAnimator.runtimeAnimatorController;
         animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
 
         // Persistent so the figure and its stored state survive a restart.
@@ -78,12 +78,12 @@ internal static class MannequinPrefab
         hbc.radius = 0.35f;
 
         var p = go.AddComponent<Piece>();
-        CopyPublicFields(base2.GetComponent<Piece>(), p, base2.transform);
+        CopyPublicFields(armorStand.GetComponent<Piece>(), p, armorStand.transform);
         p.m_name = "Mannequin";
         p.m_description = "A player-shaped display figure.";
 
         var w = go.AddComponent<WearNTear>();
-        CopyPublicFields(base2.GetComponent<WearNTear>(), w, base2.transform);
+        CopyPublicFields(armorStand.GetComponent<WearNTear>(), w, armorStand.transform);
         w.m_supports = false;
         w.m_autoCreateFragments = false;
         // The figure has no separate new/worn/broken/wet models to switch between.
