@@ -306,7 +306,7 @@ internal class MannequinPanel : MonoBehaviour
 
         _title.text = _target.Label.Length > 0
             ? "Mannequin - " + _target.Label : "Mannequin";
-        _poseLabel.text = $"Pose {_target.Pose + 1}/{15}";
+        _poseLabel.text = $"Pose {_target.Pose + 1}/{Mannequin.PoseCount}";
         _lookLabel.text = _lookMode ? "Back to items" : "Look";
     }
 
