@@ -19,7 +19,7 @@ namespace ValheimMannequins
 
         // Per-set name keys, so every set can have its own label.
         private static readonly int[] NameKeys = (from i in Enumerable.Range(0, MaxSets)
-                                                  select StringExtensionMethods.GetStableHashCode(RpcSetName + "_" + i)).ToArray();
+                                                  select (RpcSetName + "_" + i).GetStableHashCode()).ToArray();
 
         private const string RpcSetName = "PM_SetName";
         private const string RpcLabel = "PM_Label"; // owner -> everyone: shown label
