@@ -367,9 +367,7 @@ namespace ValheimMannequins
             _appliedModel = modelIndex;
             _appliedEye = eye;
             var baked = _vis.m_models[modelIndex].m_baseMaterial.GetTexture("_MainTex");
-            var renderer = _vis.m_bodyModel;
-            var materials = renderer.materials;
-            materials[0].SetTexture("_MainTex", eye == 0 ? baked : EyeTextures.Get(eye, modelIndex, baked));
+            _vis.m_bodyModel.materials[0].SetTexture("_MainTex", eye == 0 ? baked : EyeTextures.Get(eye, modelIndex, baked));
         }
 
         // ===== hair and beards =====
